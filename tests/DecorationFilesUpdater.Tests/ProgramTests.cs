@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Xunit;
 
@@ -25,7 +26,7 @@ namespace DecorationFilesUpdater.Tests
 
         string Run(params string[] args)
         {
-            Assembly.Load("DecorationFilesUpdater").EntryPoint.Invoke(null, new object[] { args });
+            Assembly.Load("DecorationFilesUpdater").EntryPoint.Invoke(null, new object[] { args.Append("-logFile=" + LogFile).ToArray() });
             return File.ReadAllText(LogFile);
         }
 
@@ -37,11 +38,11 @@ namespace DecorationFilesUpdater.Tests
             string[] matches = { Write(Destination, "a/top.png", "old"), Write(Destination, "b/c/top.png", "old"), Write(Destination, "b/inner.png", "old") };
             string other = Write(Destination, "a/other.png", "other");
 
-            string log = Run("-srcPath=" + Source, "-destPath=" + Destination, "-logFile=" + LogFile);
+            string log = Run("-srcPath=" + Source, "-destPath=" + Destination);
 
             foreach (string match in matches)
             {
-                Assert.Equal(match.Contains("top") ? "new top" : "new inner", File.ReadAllText(match));
+                Assert.Equal(Path.GetFileName(match) == "top.png" ? "new top" : "new inner", File.ReadAllText(match));
                 Assert.Contains("Updated: " + match, log);
             }
             Assert.Equal("other", File.ReadAllText(other));
@@ -54,7 +55,7 @@ namespace DecorationFilesUpdater.Tests
             string[] matches = { Write(Destination, "old.png", "x"), Write(Destination, "a/old.png", "x") };
             string other = Write(Destination, "a/kept.png", "x");
 
-            string log = Run("-srcPath=" + Source, "-destPath=" + Destination, "-mode=remove", "-logFile=" + LogFile);
+            string log = Run("-srcPath=" + Source, "-destPath=" + Destination, "-mode=remove");
 
             foreach (string match in matches)
             {
@@ -71,8 +72,8 @@ namespace DecorationFilesUpdater.Tests
             Write(Source, "same.png", "new");
             string kept = Write(Destination, "same.png", "old");
 
-            Assert.Contains("Source directory not found: " + missing, Run("-srcPath=" + missing, "-destPath=" + Destination, "-logFile=" + LogFile));
-            Assert.Contains("Destination directory not found: " + missing, Run("-srcPath=" + Source, "-destPath=" + missing, "-logFile=" + LogFile));
+            Assert.Contains("Source directory not found: " + missing, Run("-srcPath=" + missing, "-destPath=" + Destination));
+            Assert.Contains("Destination directory not found: " + missing, Run("-srcPath=" + Source, "-destPath=" + missing));
             Assert.Equal("old", File.ReadAllText(kept));
         }
 
@@ -81,7 +82,7 @@ namespace DecorationFilesUpdater.Tests
         {
             string[] files = { Write(Source, "one.png", "1"), Write(Source, "sub/two.png", "2") };
 
-            string log = Run("-srcPath=" + Source, "-destPath=" + Source, "-logFile=" + LogFile);
+            string log = Run("-srcPath=" + Source, "-destPath=" + Source);
 
             foreach (string file in files)
             {
