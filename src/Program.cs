@@ -32,14 +32,19 @@ namespace DecorationFilesUpdater
             // Any mode value other than "remove", including a missing one, falls back to Update.
             UpdateMode mode = GetArgument(modeArgument, args) == "remove" ? UpdateMode.Remove : UpdateMode.Update;
 
-            UpdateFiles(sourceFolder, destinationFolder, mode);
-
-            // Flush and Close are needed because buffered log lines would otherwise be lost when
-            // the process exits.
-            if (logWriter != null)
+            try
             {
-                logWriter.Flush();
-                logWriter.Close();
+                UpdateFiles(sourceFolder, destinationFolder, mode);
+            }
+            finally
+            {
+                // Flush and Close are needed because buffered log lines would otherwise be lost when
+                // the process exits, also when the folder scan throws.
+                if (logWriter != null)
+                {
+                    logWriter.Flush();
+                    logWriter.Close();
+                }
             }
         }
 
