@@ -11,15 +11,12 @@ namespace DecorationFilesUpdater
 
         static void Main(string[] args)
         {
-            string logFolder = string.Empty;
-
             try
             {
                 // The log file is opened first so that argument errors for the other parameters
                 // can already be logged; if -logFile= is missing or the file can't be created,
                 // logging is silently turned off.
-                logFolder = GetArgument(logFileArgument, args);
-                logWriter = File.CreateText(logFolder);
+                logWriter = File.CreateText(GetArgument(logFileArgument, args));
             }
             catch
             {
